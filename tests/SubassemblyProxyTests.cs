@@ -51,9 +51,11 @@ public class SubassemblyProxyTests
 	}
 
 	[Fact]
-	public void ATemplateThatDoesNotCompileStopsTheLoad()
+	public void ATemplateThatDoesNotCompileOrHoldTheClassStopsTheLoad()
 	{
 		File.WriteAllText(template, "not C#");
 		Assert.Contains("ApplicationException: Failed to compile assembly from source!", Run("Draw"));
+		File.WriteAllText(template, "public class Other { }");
+		Assert.Contains("TypeLoadException", Run("Draw"));
 	}
 }

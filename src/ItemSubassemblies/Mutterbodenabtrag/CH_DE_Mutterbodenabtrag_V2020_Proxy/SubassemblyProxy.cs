@@ -72,6 +72,7 @@ namespace Subassembly
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 
