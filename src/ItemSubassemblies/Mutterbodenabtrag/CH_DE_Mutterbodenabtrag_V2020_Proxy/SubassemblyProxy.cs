@@ -46,8 +46,8 @@ namespace Subassembly
 
 				string windowFormDLL = "System.Windows.Forms.dll";
 				string runtimeBinderDLL = "Microsoft.CSharp.dll";
-				string systemCoreDLL = "System.dll";
-				string[] assembliesReferenced = new string[] { windowFormDLL, runtimeBinderDLL, systemCoreDLL };
+				string systemDLL = "System.dll";
+				string[] assembliesReferenced = new string[] { windowFormDLL, runtimeBinderDLL, systemDLL };
 
 				if (File.Exists(dllFile))
 					File.Delete(dllFile);
