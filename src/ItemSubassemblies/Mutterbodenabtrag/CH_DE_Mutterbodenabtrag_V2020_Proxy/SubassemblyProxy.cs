@@ -61,8 +61,8 @@ namespace Subassembly
 		{
 			try
 			{
-				Assembly s = Assembly.LoadFrom(dllFile);
-				Type type = s.GetType("Autodesk.SubassemblyComposer.CivilRuntime.CH_DE_Mutterbodenabtrag_V2020", true);
+				Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
+				Type type = proxyAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.CH_DE_Mutterbodenabtrag_V2020", true);
 				_DrawMethod = type.GetMethod("Draw");
 				_GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
 				_GetInputParametersMethod = type.GetMethod("GetInputParameters");
